@@ -6,6 +6,16 @@ using Alvotor.Utilities.Extensions;
 
 namespace Alvotor.Utilities.Cryptography
 {
+	public enum CryptographicHashFunction
+	{
+		MD5,
+		RIPEMD160,
+		SHA1,
+		SHA256,
+		SHA384,
+		SHA512
+	}
+
 	public class Hasher : Base
 	{
 		private CryptographicHashFunction _hashFunction;

@@ -14,7 +14,7 @@ namespace Alvotor.Utilities.Extensions
 		/// <param name="defaultValue">The default Enum value if the parsing fails</param>
 		/// <param name="ignoreCase">True to ignore the case of the string, False to fail if 'value' is not of the same case of the Enum text</param>
 		/// <returns>Typed Enum</returns>
-		public static T TryParse<T>(string value, T defaultValue, bool ignoreCase = true)
+		public static T TryParse<T>(this string value, T defaultValue, bool ignoreCase = true)
 		{
 			if (value == null)
 			{

@@ -4,6 +4,22 @@ using System.Text;
 namespace Alvotor.Utilities.MultiTimer
 {
     /// <summary>
+    /// Time is the high priority: it sorts before Normal.
+    /// </summary>
+    public enum TaskPriority
+    {
+        Time,
+        Normal
+    }
+
+    public enum RepeatBehavior
+    {
+        Never,
+        Repeat,
+        RepeatFixedRate
+    }
+
+    /// <summary>
     /// One unit of work for MultiTimer. The timer tracks tasks by instance, so the same object must
     /// be passed to Remove or PerformASAP.
     /// </summary>
