@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.IO;
+using Alvotor.Utilities.Extensions;
 
 namespace Alvotor.Utilities.Config
 {
@@ -19,7 +20,7 @@ namespace Alvotor.Utilities.Config
 			var fileNew = new FileInfo (fileInfo.FullName + ".new");
 
 			// backup of the last valid configuration
-			if (fileInfo.Exists) {
+			if (fileInfo.ReallyExists()) {
 				try {
 					// A failed backup copy is ignored so the save still goes ahead, leaving the
 					// previous ".old" in place.
@@ -62,7 +63,7 @@ namespace Alvotor.Utilities.Config
 			var fileToRead = fileInfo;
 			// Falls back to ".old" only when the main file is missing; a corrupt main file still
 			// throws from ReadObject.
-			if (!fileInfo.Exists) {
+			if (!fileInfo.ReallyExists()) {
 				fileToRead = fileOld;
 				if (!fileOld.Exists) {
 					throw new ArgumentException (fileInfo.FullName + " not found.");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Alvotor.Utilities.Extensions;
 using Alvotor.Utilities.ConfigurationSerializer;
 
 namespace Alvotor.Utilities.ConfigurationSerializer
@@ -19,7 +20,7 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 			var fileNew = new FileInfo (fileInfo.FullName + ".new");
 
 			// backup of the last valid configuration
-			if (fileInfo.Exists) {
+			if (fileInfo.ReallyExists()) {
 				try {
 					// Copy errors are swallowed so a missing backup never blocks saving.
 					fileInfo.CopyTo (fileOld.FullName, true);
@@ -62,7 +63,7 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 			var fileToRead = fileInfo;
 			// Only a missing main file triggers the backup; an unreadable main file is not retried
 			// from ".old".
-			if (!fileInfo.Exists) {
+			if (!fileInfo.ReallyExists()) {
 				fileToRead = fileOld;
 				if (!fileOld.Exists) {
 					throw new ArgumentException (fileInfo.FullName + " not found.");

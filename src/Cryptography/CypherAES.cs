@@ -306,7 +306,7 @@ namespace Alvotor.Utilities.Cryptography
 
 			Encrypt(clearStream, cypherStream);
 
-			cypherStream.Position = 0;
+			// Encrypt closes the stream; ToArray still works on a closed MemoryStream.
 			return cypherStream.ToArray();
 		}
 

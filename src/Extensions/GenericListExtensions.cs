@@ -37,14 +37,13 @@ namespace Alvotor.Utilities.Extensions
             int count = 0;
             foreach (var item in source)
             {
+                // With a limit, an item past the limit becomes "..." after the separator, so 3
+                // items with limit 2 give "a, b, ...". With no ellipsis, the list ends at "a, b".
+                if (limit > 0 && count >= limit && !includeElipsis) break;
                 if (list.Length > 0) list.Append(separator);
                 count++;
-                // With a limit, an item past the limit becomes "..." after the separator, so 3
-                // items with limit 2 give "a, b, ...". With no ellipsis, a trailing separator is
-                // left.
                 if (limit > 0 && count > limit)
                 {
-                    if (!includeElipsis) break;
                     list.Append("...");
                     break;
                 }

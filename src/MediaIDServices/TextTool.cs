@@ -419,8 +419,8 @@ namespace Alvotor.Utilities.MediaIDServices
         }
 
         /// <summary>
-        /// Whitespace is collapsed before symbols and punctuation are removed, so a symbol that
-        /// stood between two spaces leaves a double space, for example "A - B" becomes "A  B".
+        /// Symbols and punctuation are removed before whitespace is collapsed, so "A - B" becomes
+        /// "A B".
         /// </summary>
         public static string StrU_SanatizeString_A_a1(string value)
         {
@@ -432,8 +432,8 @@ namespace Alvotor.Utilities.MediaIDServices
             {
                 return "";
             }
-            value = StrU_SanatizeString_RemoveExtraWhiteSpace(value);
-            return Regex.Replace(value, @"[\p{S}\p{P}]", "");
+            value = Regex.Replace(value, @"[\p{S}\p{P}]", "");
+            return StrU_SanatizeString_RemoveExtraWhiteSpace(value);
         }
 
         #endregion

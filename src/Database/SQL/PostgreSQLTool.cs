@@ -114,7 +114,7 @@ namespace Alvotor.Utilities.Database.SQL
 			}
 
 			var result = new StringBuilder();
-			result.Append(" (");
+			result.Append(" ");
 
 			for (var index = 0; index < _clauses.Count - 1; index++)
 			{

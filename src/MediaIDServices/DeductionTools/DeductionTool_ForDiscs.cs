@@ -90,9 +90,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
          //Remove some very specific words, + find out if TV show
          try
          {
-            // One word can pass several of these checks in a single step. If a removal leaves p
-            // past the end of the list, the next check throws, the catch ends the loop, and any
-            // words before that point stay unchecked.
+            // The checks are chained, so a removal ends the step and p never reads past the end.
             for (Int32 p = volumeLabelList.Count - 1; p >= 0; p--)
             {
                if (volumeLabelList[p].Equals("TV", StringComparison.OrdinalIgnoreCase))
@@ -101,13 +99,13 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                   deducedIsTV = true;
                }
 
-               if (volumeLabelList[p].Equals("COLLECTION", StringComparison.OrdinalIgnoreCase))
+               else if (volumeLabelList[p].Equals("COLLECTION", StringComparison.OrdinalIgnoreCase))
                {
                   volumeLabelList.RemoveAt(p);
                   deducedIsTV = true;
                }
 
-               if (volumeLabelList[p].Equals("COMPLETE", StringComparison.OrdinalIgnoreCase))
+               else if (volumeLabelList[p].Equals("COMPLETE", StringComparison.OrdinalIgnoreCase))
                {
                   volumeLabelList.RemoveAt(p);
                   deducedIsTV = true;
@@ -178,10 +176,9 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (seasonRE.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  // The number is read from the whole label, not from the matched word, so it
-                  // comes from the first such match anywhere in the label. ToIntDef(0) gives 0
-                  // when the text is not a number.
-                  deducedTVSeason = seasonRE.Match(volumeLabel).Result("${season}").ToIntDef(0);
+                  // The number is read from the matched word. ToIntDef(0) gives 0 when the text
+                  // is not a number.
+                  deducedTVSeason = seasonRE.Match(volumeLabelList[p]).Result("${season}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -191,7 +188,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (partRE.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  deducedPart = partRE.Match(volumeLabel).Result("${part}").ToIntDef(0);
+                  deducedPart = partRE.Match(volumeLabelList[p]).Result("${part}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -200,7 +197,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
             {
                if (discRE.Match(volumeLabelList[p]).Success)
                {
-                  deducedDisc = discRE.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = discRE.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -238,7 +235,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (seasonDiscFn.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  deducedDisc = seasonDiscFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = seasonDiscFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -250,7 +247,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (discSeasonFn.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  deducedDisc = discSeasonFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = discSeasonFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -261,7 +258,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
             {
                if (partDiscFn.Match(volumeLabelList[p]).Success)
                {
-                  deducedDisc = partDiscFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = partDiscFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -272,7 +269,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
             {
                if (discPartFn.Match(volumeLabelList[p]).Success)
                {
-                  deducedDisc = discPartFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = discPartFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -286,7 +283,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (seasonPartDiscFn.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  deducedDisc = seasonPartDiscFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = seasonPartDiscFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -298,7 +295,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (seasonDiscPartFn.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  deducedDisc = seasonDiscPartFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = seasonDiscPartFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -310,7 +307,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (partSeasonDiscFn.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  deducedDisc = partSeasonDiscFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = partSeasonDiscFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -322,7 +319,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (partDiscSeasonFn.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  deducedDisc = partDiscSeasonFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = partDiscSeasonFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -334,7 +331,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (discPartSeasonFn.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  deducedDisc = discPartSeasonFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = discPartSeasonFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
@@ -346,7 +343,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                if (discSeasonPartFn.Match(volumeLabelList[p]).Success)
                {
                   deducedIsTV = true;
-                  deducedDisc = discSeasonPartFn.Match(volumeLabel).Result("${disc}").ToIntDef(0);
+                  deducedDisc = discSeasonPartFn.Match(volumeLabelList[p]).Result("${disc}").ToIntDef(0);
                   volumeLabelList.RemoveAt(p);
                }
             }
