@@ -83,9 +83,10 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB
             // With no resolver, the parser does not fetch any external entities or DTDs that the
             // reply names.
             doc.XmlResolver = null;
-            // The response is not disposed here; network errors propagate to the caller as
-            // WebException.
+            // The response is closed once read, which frees its connection for the next request;
+            // network errors propagate to the caller as WebException.
             doc.Load (response.GetResponseStream ());
+            response.Close ();
 
             return doc;
         }
@@ -211,6 +212,7 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB
             while ((bytesRead = responseStream.Read(buff, 0, buff.Length)) > 0) {
                 memStream.Write(buff, 0, bytesRead);
             }
+            response.Close();
             memStream.Position = 0;
             return memStream;
         }
@@ -221,13 +223,10 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB
             {
                 return null;
             }
-           
-            var request = WebRequest.Create (urlString);
-            var httpRequest = PrepRequest ((HttpWebRequest)request, connectTimeout, readTimeout);
-            var response = (HttpWebResponse)httpRequest.GetResponse ();
-            // GDI+ needs its source stream for the life of the Image, so the response stream stays
-            // open for as long as the image is used.
-            return Image.FromStream (response.GetResponseStream ());
+
+            // GDI+ needs its source stream for the life of the Image, so the image reads from a
+            // copy in memory and the response is closed.
+            return Image.FromStream (FetchArt_AsStream (urlString, connectTimeout, readTimeout));
         }
 
         public static MemoryStream FetchArt_AsJPeg(string urlString, int connectTimeout, int readTimeout)

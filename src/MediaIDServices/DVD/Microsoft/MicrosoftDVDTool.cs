@@ -135,6 +135,8 @@ namespace Alvotor.Utilities.MediaIDServices.DVD.Microsoft
             // With no resolver, external DTDs and entities named in the response are not fetched.
             doc.XmlResolver = null;
             doc.Load(response.GetResponseStream());
+            // Closing the response frees its connection for the next request.
+            response.Close();
 
             return doc;
         }
@@ -164,10 +166,13 @@ namespace Alvotor.Utilities.MediaIDServices.DVD.Microsoft
                                   readTimeout);
 
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            Stream stream = response.GetResponseStream();
+            Stream stream = new MemoryStream();
+            response.GetResponseStream().CopyTo(stream);
+            response.Close();
+            stream.Position = 0;
 
-            // The response and stream are not disposed here; GDI+ requires the stream to stay open
-            // for the image's lifetime.
+            // GDI+ requires the stream to stay open for the image's lifetime, so the image reads
+            // from a copy in memory and the response is closed.
             return Image.FromStream(stream);
         }
 
