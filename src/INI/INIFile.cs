@@ -383,7 +383,7 @@ namespace Alvotor.Utilities.INI
             // *** Detect byte order mark if any - otherwise assume default
             var encoding = Encoding.Default;
             // Only the first few bytes are checked against known byte order marks. A file shorter
-            // than that leaves zeros, which can match no mark but the UTF32 test.
+            // than that leaves zeros, so a file holding only the UTF-16 mark matches the UTF-32 one.
             var buffer = new byte[5];
 
             using (var file = new FileStream(srcFile, FileMode.Open, FileAccess.Read))
@@ -393,10 +393,10 @@ namespace Alvotor.Utilities.INI
 
             if (buffer[0] == 0xef && buffer[1] == 0xbb && buffer[2] == 0xbf)
                 encoding = Encoding.UTF8;
-            else if (buffer[0] == 0xfe && buffer[1] == 0xff)
-                encoding = Encoding.Unicode;
-            else if (buffer[0] == 0 && buffer[1] == 0 && buffer[2] == 0xfe && buffer[3] == 0xff)
+            else if (buffer[0] == 0xff && buffer[1] == 0xfe && buffer[2] == 0 && buffer[3] == 0)
                 encoding = Encoding.UTF32;
+            else if (buffer[0] == 0xff && buffer[1] == 0xfe)
+                encoding = Encoding.Unicode;
             else if (buffer[0] == 0x2b && buffer[1] == 0x2f && buffer[2] == 0x76)
                 encoding = Encoding.UTF7;
 

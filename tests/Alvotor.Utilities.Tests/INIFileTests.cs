@@ -70,5 +70,24 @@ namespace Alvotor.Utilities.Tests
             Assert.Equal(new byte[] { 0xef, 0xbb, 0xbf }, bytes.Take(3));
             Assert.Contains("City=Köln", Encoding.UTF8.GetString(bytes));
         }
+
+        [Theory]
+        [InlineData(1200)]  // UTF-16 little-endian, mark FF FE
+        [InlineData(12000)] // UTF-32 little-endian, mark FF FE 00 00
+        public void UnicodeWithAByteOrderMarkIsWrittenBackInTheSameEncoding(int codePage)
+        {
+            var encoding = Encoding.GetEncoding(codePage);
+            var file = new FileInfo(Path.Combine(TestFolder.Create().FullName, "unicode.ini"));
+            File.WriteAllText(file.FullName, "[Titres]\nFilm=Amélie\n", encoding);
+
+            var ini = new INIFile(file);
+            ini.WriteString("Titres", "Ville", "Zürich");
+            ini.Save();
+
+            Assert.Equal(encoding.GetPreamble(), File.ReadAllBytes(file.FullName).Take(encoding.GetPreamble().Length));
+            var read = new INIFile(file);
+            Assert.Equal("Amélie", read.ReadString("Titres", "Film"));
+            Assert.Equal("Zürich", read.ReadString("Titres", "Ville"));
+        }
     }
 }
