@@ -104,14 +104,14 @@ namespace Alvotor.Utilities.Cryptography
 
 		public byte[] Encode(string clearText, Encoding encoding)
 		{
-			if (string.IsNullOrWhiteSpace(clearText))
+			if (string.IsNullOrEmpty(clearText))
 			{
 				return new byte[0];
 			}
 
 			if (encoding == null)
 			{
-				encoding = Encoding.ASCII;
+				encoding = Encoding.UTF8;
 			}
 
 			var clearStream = new MemoryStream(encoding.GetBytes(clearText));
@@ -125,7 +125,7 @@ namespace Alvotor.Utilities.Cryptography
 
 		public byte[] Encode(string clearText)
 		{
-			return Encode(clearText, Encoding.ASCII);
+			return Encode(clearText, Encoding.UTF8);
 		}
 
 		public string Decode(byte[] cypherText, Encoding encoding)
@@ -137,7 +137,7 @@ namespace Alvotor.Utilities.Cryptography
 
 			if (encoding == null)
 			{
-				encoding = Encoding.ASCII;
+				encoding = Encoding.UTF8;
 			}
 
 			var cypherStream = new MemoryStream(cypherText);
@@ -151,7 +151,7 @@ namespace Alvotor.Utilities.Cryptography
 
 		public string Decode(byte[] cypherText)
 		{
-			return Decode(cypherText, Encoding.ASCII);
+			return Decode(cypherText, Encoding.UTF8);
 		}
 
 	}

@@ -234,7 +234,10 @@ namespace Alvotor.Utilities.Cryptography
 						clearStream.Write (byteArray, 0, read);
 						HandleProgress(cypherStream.Position, cypherStream.Length);
 
-						lastByte = byteArray[BlockSizeInBytes-1];
+						if (read > 0)
+						{
+							lastByte = byteArray[read-1];
+						}
 					}
 
 					cs2.FlushFinalBlock ();
@@ -291,14 +294,14 @@ namespace Alvotor.Utilities.Cryptography
 
 		public byte[] Encrypt(string clearText, Encoding encoding)
 		{
-			if (string.IsNullOrWhiteSpace(clearText))
+			if (string.IsNullOrEmpty(clearText))
 			{
 				return new byte[0];
 			}
 
 			if (encoding == null)
 			{
-				encoding = Encoding.ASCII;
+				encoding = Encoding.UTF8;
 			}
 
 			var clearStream = new MemoryStream(encoding.GetBytes(clearText));
@@ -312,7 +315,7 @@ namespace Alvotor.Utilities.Cryptography
 
 		public byte[] Encrypt(string clearText)
 		{
-			return Encrypt(clearText, Encoding.ASCII);
+			return Encrypt(clearText, Encoding.UTF8);
 		}
 
 		public string Decrypt(byte[] cypherText, Encoding encoding)
@@ -324,7 +327,7 @@ namespace Alvotor.Utilities.Cryptography
 
 			if (encoding == null)
 			{
-				encoding = Encoding.ASCII;
+				encoding = Encoding.UTF8;
 			}
 
 			var cypherStream = new MemoryStream(cypherText);
@@ -338,7 +341,7 @@ namespace Alvotor.Utilities.Cryptography
 
 		public string Decrypt(byte[] cypherText)
 		{
-			return Decrypt(cypherText, Encoding.ASCII);
+			return Decrypt(cypherText, Encoding.UTF8);
 		}
 	}
 }

@@ -19,7 +19,7 @@ namespace Alvotor.Utilities.Cryptography
 
 		public static string Sum(FileInfo file)
 		{
-			using (var fs = new FileStream(file.FullName, FileMode.Open))
+			using (var fs = new FileStream(file.FullName, FileMode.Open, FileAccess.Read))
 			{
 				var sha1 = new SHA1CryptoServiceProvider();
 				

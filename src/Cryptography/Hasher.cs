@@ -109,14 +109,14 @@ namespace Alvotor.Utilities.Cryptography
 
 		public string Hash(string clearText, Encoding encoding)
 		{
-			if (string.IsNullOrWhiteSpace(clearText))
+			if (string.IsNullOrEmpty(clearText))
 			{
 				return "";
 			}
 
 			if (encoding == null)
 			{
-				encoding = Encoding.ASCII;
+				encoding = Encoding.UTF8;
 			}
 
 			var clearStream = new MemoryStream(encoding.GetBytes(clearText));
@@ -126,7 +126,7 @@ namespace Alvotor.Utilities.Cryptography
 
 		public string Hash(string clearText)
 		{
-			return Hash(clearText, Encoding.ASCII);
+			return Hash(clearText, Encoding.UTF8);
 		}	
 	}
 }

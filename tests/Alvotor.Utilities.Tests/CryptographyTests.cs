@@ -18,6 +18,7 @@ namespace Alvotor.Utilities.Tests
         {
             var coder = new CoderBase64();
             Assert.Equal("hello world", coder.Decode(coder.Encode("hello world")));
+            Assert.Equal("café", coder.Decode(coder.Encode("café")));
 
             var folder = TestFolder.Create();
             var clear = new FileInfo(Path.Combine(folder.FullName, "clear.bin"));
@@ -76,6 +77,7 @@ namespace Alvotor.Utilities.Tests
 
             var cypher = aes.Encrypt("hello world");
             Assert.Equal("hello world", aes.Decrypt(cypher));
+            Assert.Equal("café", aes.Decrypt(aes.Encrypt("café")));
         }
 
         [Fact]
@@ -103,10 +105,15 @@ namespace Alvotor.Utilities.Tests
             File.WriteAllText(file.FullName, "abc");
 
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", HashMD5.Sum("abc"));
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", HashMD5.Sum(file));
             Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", HashSHA1.Sum("abc"));
-            Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", HashSHA1.Sum(file));
-            Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", new Hasher(CryptographicHashFunction.SHA1).Hash(file));
+            using (File.OpenRead(file.FullName))
+            {
+                // Another reader holds the file open, sharing it for reading only.
+                Assert.Equal("900150983cd24fb0d6963f7d28e17f72", HashMD5.Sum(file));
+                Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", HashSHA1.Sum(file));
+                Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", new Hasher(CryptographicHashFunction.SHA1).Hash(file));
+            }
+            Assert.Equal(HashMD5.Sum("café"), new Hasher(CryptographicHashFunction.MD5).Hash("café"));
         }
 
         [Theory]
