@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using Alvotor.Utilities.Database.SQL;
 using Xunit;
 
@@ -6,21 +8,34 @@ namespace Alvotor.Utilities.Tests
 {
     public class PostgreSQLToolTests
     {
-        [Fact]
-        public void FormatsValuesAsSqlText()
+        [Theory]
+        [InlineData("fi-FI")] // a decimal comma, and dots between hours, minutes and seconds
+        [InlineData("th-TH")] // years of the Buddhist calendar
+        public void FormatsValuesAsSqlText(string culture)
         {
-            var when = new DateTime(2011, 2, 3, 16, 5, 6);
-            Assert.Equal("$str$O'Hara$str$", PostgreSQLTool.FormatString("O'Hara"));
-            Assert.Equal("$str$O'H$str$", PostgreSQLTool.FormatString("O'Hara", 3));
-            Assert.Equal("-7", PostgreSQLTool.FormatInt(-7));
-            Assert.Equal("9000000000", PostgreSQLTool.FormatLong(9000000000));
-            Assert.Equal(1.5f.ToString(), PostgreSQLTool.FormatFloat(1.5f));
-            Assert.Equal(2.25.ToString(), PostgreSQLTool.FormatDouble(2.25));
-            Assert.Equal("$df$2011-02-03$df$", PostgreSQLTool.FormatDate(when));
-            Assert.Equal("$tf$16:05:06$tf$", PostgreSQLTool.FormatTime(when));
-            Assert.Equal("$dtf$2011-02-03 16:05:06$dtf$", PostgreSQLTool.FormatDateTime(when));
-            Assert.Equal("true", PostgreSQLTool.FormatBoolean(true));
-            Assert.Equal("false", PostgreSQLTool.FormatBoolean(false));
+            var before = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                var when = new DateTime(2011, 2, 3, 16, 5, 6);
+                Assert.Equal("$str$O'Hara$str$", PostgreSQLTool.FormatString("O'Hara"));
+                Assert.Equal("$str$O'H$str$", PostgreSQLTool.FormatString("O'Hara", 3));
+                Assert.Equal("$str0$a$str$b$str0$", PostgreSQLTool.FormatString("a$str$b"));
+                Assert.Equal("$str0$a$str$str0$", PostgreSQLTool.FormatString("a$str", 5));
+                Assert.Equal("-7", PostgreSQLTool.FormatInt(-7));
+                Assert.Equal("9000000000", PostgreSQLTool.FormatLong(9000000000));
+                Assert.Equal("1.5", PostgreSQLTool.FormatFloat(1.5f));
+                Assert.Equal("2.25", PostgreSQLTool.FormatDouble(2.25));
+                Assert.Equal("$df$2011-02-03$df$", PostgreSQLTool.FormatDate(when));
+                Assert.Equal("$tf$16:05:06$tf$", PostgreSQLTool.FormatTime(when));
+                Assert.Equal("$dtf$2011-02-03 16:05:06$dtf$", PostgreSQLTool.FormatDateTime(when));
+                Assert.Equal("true", PostgreSQLTool.FormatBoolean(true));
+                Assert.Equal("false", PostgreSQLTool.FormatBoolean(false));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = before;
+            }
         }
 
         [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using Alvotor.Utilities.Extensions;
@@ -10,12 +11,18 @@ namespace Alvotor.Utilities.Database.SQL
 	{
 		public static string FormatString(string value)
 		{
-			return "$str$" + value + "$str$";
+			// A tag that the value holds, or ends with all but its last "$", would end the quoting early.
+			var tag = "$str$";
+			for (var index = 0; (value + "$").Contains(tag); index++)
+			{
+				tag = "$str" + index + "$";
+			}
+			return tag + value + tag;
 		}
 
 		public static string FormatString(string value, int maxLength)
 		{
-			return "$str$" + value.Truncate(maxLength) + "$str$";
+			return FormatString(value.Truncate(maxLength));
 		}
 
 		public static string FormatInt(int value)
@@ -30,27 +37,27 @@ namespace Alvotor.Utilities.Database.SQL
 
 		public static string FormatFloat(float value)
 		{
-			return value.ToString();
+			return value.ToString(CultureInfo.InvariantCulture);
 		}
 
 		public static string FormatDouble (double value)
 		{
-			return value.ToString ();
+			return value.ToString (CultureInfo.InvariantCulture);
 		}
 
 		public static string FormatDate(DateTime value)
 		{
-			return "$df$" + value.ToString("yyyy-MM-dd") + "$df$";
+			return "$df$" + value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "$df$";
 		}
 
 		public static string FormatTime(DateTime value)
 		{
-			return "$tf$" + value.ToString("HH:mm:ss") + "$tf$";
+			return "$tf$" + value.ToString("HH:mm:ss", CultureInfo.InvariantCulture) + "$tf$";
 		}
 
 		public static string FormatDateTime(DateTime value)
 		{
-			return "$dtf$" + value.ToString("yyyy-MM-dd HH:mm:ss") + "$dtf$";
+			return "$dtf$" + value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "$dtf$";
 		}
 
 		public static string FormatBoolean(bool value)
@@ -65,7 +72,7 @@ namespace Alvotor.Utilities.Database.SQL
 				return false;
 			}
 
-			var regex = new Regex("^[a-zA-Z]+(([\\'\\,\\.\\- ][a-zA-Z ])?[a-zA-Z]*)*\\s+&lt;(\\w[-._\\w]*\\w@\\w[-._\\w]*\\w\\.\\w{2,4})&gt;$|^(\\w[-._\\w]*\\w@\\w[-._\\w]*\\w\\.\\w{2,4})$");
+			var regex = new Regex("^[a-zA-Z]+(([\\'\\,\\.\\- ][a-zA-Z ])?[a-zA-Z]*)*\\s+<(\\w[-._\\w]*\\w@\\w[-._\\w]*\\w\\.\\w{2,4})>$|^(\\w[-._\\w]*\\w@\\w[-._\\w]*\\w\\.\\w{2,4})$");
 			if (regex.IsMatch(emailAddress))
 			{
 				return true;
