@@ -286,7 +286,7 @@ namespace Alvotor.Utilities.INI
             // The encoding is detected from the byte order mark so that Save writes the file back
             // in the same encoding.
             _encode = GetFileEncoding(_file);
-            using (var reader = File.OpenText())
+            using (var reader = new StreamReader(File.FullName, _encode))
             {
                 Read(reader);
             }
@@ -397,6 +397,10 @@ namespace Alvotor.Utilities.INI
                 encoding = Encoding.UTF32;
             else if (buffer[0] == 0xff && buffer[1] == 0xfe)
                 encoding = Encoding.Unicode;
+            else if (buffer[0] == 0xfe && buffer[1] == 0xff)
+                encoding = Encoding.BigEndianUnicode;
+            else if (buffer[0] == 0 && buffer[1] == 0 && buffer[2] == 0xfe && buffer[3] == 0xff)
+                encoding = new UTF32Encoding(true, true);
             else if (buffer[0] == 0x2b && buffer[1] == 0x2f && buffer[2] == 0x76)
                 encoding = Encoding.UTF7;
 
