@@ -35,6 +35,8 @@ namespace Alvotor.Utilities.Tests
         [InlineData("FRIENDS_S3_D2", "FRIENDS", true, 0, 2, 3)]
         [InlineData("24_S5D3", "24", true, 0, 3, 5)]
         [InlineData("HEROES_P2", "HEROES", true, 2, 0, 0)]
+        [InlineData("friends_s1d2", "friends", true, 0, 2, 1)]
+        [InlineData("MI2_DISC_1", "MI2", false, 0, 1, 0)]
         public void VolumeLabelsGiveTitlesDiscsAndSeasons(string label, string title, bool isTV, int part, int disc, int season)
         {
             string deducedTitle;

@@ -123,12 +123,14 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
             {
                if (volumeLabelList[p].Equals("DISC", StringComparison.OrdinalIgnoreCase))
                {
-                  // TryParse sets deducedDisc to 0 on failure, so a "DISC" followed by something
-                  // other than a number wipes out any disc number found earlier.
-                  Int32.TryParse(volumeLabelList[p + 1], out deducedDisc);
+                  // A "DISC" followed by something other than a number keeps any disc number
+                  // found earlier.
+                  Int32 tmp = 0;
+                  Int32.TryParse(volumeLabelList[p + 1], out tmp);
                   
-                  if (deducedDisc > 0)
+                  if (tmp > 0)
                   {
+                     deducedDisc = tmp;
                      volumeLabelList.RemoveAt(p + 1);
                      volumeLabelList.RemoveAt(p);
                   }
@@ -142,11 +144,13 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
             {
                if (volumeLabelList[p].Equals("SEASON", StringComparison.OrdinalIgnoreCase))
                {
-                  // As with DISC, a failed parse leaves deducedTVSeason at 0.
-                  Int32.TryParse(volumeLabelList[p + 1], out deducedTVSeason);
+                  // As with DISC, a failed parse keeps any season found earlier.
+                  Int32 tmp = 0;
+                  Int32.TryParse(volumeLabelList[p + 1], out tmp);
                   
-                  if (deducedTVSeason > 0)
+                  if (tmp > 0)
                   {
+                     deducedTVSeason = tmp;
                      deducedIsTV = true;
                      volumeLabelList.RemoveAt(p + 1);
                      volumeLabelList.RemoveAt(p);
@@ -163,7 +167,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
             // in "SEASONS1" and also in "BOSS12".
             String season   = @"[S](?<season>\d{1,2})";
             String part     = @"[P](?<part>\d{1,2})";
-            String disc     = @"[D|DISC](?<disc>\d{1,2})";
+            String disc     = @"(?:DISC|D)(?<disc>\d{1,2})";
 
             Regex  seasonRE = new Regex(season, RegexOptions.IgnoreCase);
             // Part matching is case sensitive, so only a capital P counts. Season and disc
@@ -179,7 +183,9 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                   // The number is read from the matched word. ToIntDef(0) gives 0 when the text
                   // is not a number.
                   deducedTVSeason = seasonRE.Match(volumeLabelList[p]).Result("${season}").ToIntDef(0);
-                  volumeLabelList.RemoveAt(p);
+                  // A word that also holds a disc number, such as "s1d2", is left for the disc loop.
+                  if (!discRE.Match(volumeLabelList[p]).Success)
+                     volumeLabelList.RemoveAt(p);
                }
             }
 
@@ -189,7 +195,8 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
                {
                   deducedIsTV = true;
                   deducedPart = partRE.Match(volumeLabelList[p]).Result("${part}").ToIntDef(0);
-                  volumeLabelList.RemoveAt(p);
+                  if (!discRE.Match(volumeLabelList[p]).Success)
+                     volumeLabelList.RemoveAt(p);
                }
             }
 

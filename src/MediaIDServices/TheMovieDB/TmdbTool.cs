@@ -22,9 +22,9 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB
         #region private methods
         private static string Escape(string s)
         {
-            // Replaces characters that are invalid in file names with "-"; other characters that
-            // matter in URLs still pass through.
-            return Regex.Replace(s, "[" + Regex.Escape(new string(Path.GetInvalidFileNameChars())) + "]", "-");
+            // Replaces characters that are invalid in file names with "-", then percent-encodes
+            // the rest for the URL, so a "#" or "%" stays part of the value.
+            return Uri.EscapeDataString(Regex.Replace(s, "[" + Regex.Escape(new string(Path.GetInvalidFileNameChars())) + "]", "-"));
         }
         private static HttpWebRequest PrepRequest(HttpWebRequest request, int connectTimeout, int readTimeout)
         {
@@ -83,10 +83,12 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB
             // With no resolver, the parser does not fetch any external entities or DTDs that the
             // reply names.
             doc.XmlResolver = null;
-            // The response is closed once read, which frees its connection for the next request;
-            // network errors propagate to the caller as WebException.
-            doc.Load (response.GetResponseStream ());
-            response.Close ();
+            // The response is closed once read, or when the reply is not valid XML, which frees
+            // its connection for the next request; network errors propagate to the caller as
+            // WebException.
+            using (response) {
+                doc.Load (response.GetResponseStream ());
+            }
 
             return doc;
         }
@@ -209,10 +211,11 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB
             // read it from the start.
             byte[] buff = new byte[32768];
             int bytesRead;
-            while ((bytesRead = responseStream.Read(buff, 0, buff.Length)) > 0) {
-                memStream.Write(buff, 0, bytesRead);
+            using (response) {
+                while ((bytesRead = responseStream.Read(buff, 0, buff.Length)) > 0) {
+                    memStream.Write(buff, 0, bytesRead);
+                }
             }
-            response.Close();
             memStream.Position = 0;
             return memStream;
         }
@@ -231,22 +234,30 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB
 
         public static MemoryStream FetchArt_AsJPeg(string urlString, int connectTimeout, int readTimeout)
         {
-            MemoryStream ms = FetchArt_AsStream(urlString, connectTimeout, readTimeout);
-            Image img = Image.FromStream(ms);
-            // The stream is rewound after decoding so that a JPEG can be returned as is, with its
-            // original bytes.
-            ms.Position = 0;
-            
-            if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
+            if (string.IsNullOrEmpty(urlString))
             {
-                return ms;
+                return null;
             }
-            
-            MemoryStream converted = new MemoryStream();
-            // Any other format is re-encoded as JPEG at quality 80.
-            ImageTool.WriteJpeg(converted, img, 80);
-            converted.Position = 0;
-            return converted;
+
+            MemoryStream ms = FetchArt_AsStream(urlString, connectTimeout, readTimeout);
+            using (Image img = Image.FromStream(ms))
+            {
+                // The stream is rewound after decoding so that a JPEG can be returned as is, with its
+                // original bytes.
+                ms.Position = 0;
+
+                if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
+                {
+                    return ms;
+                }
+
+                MemoryStream converted = new MemoryStream();
+                // Any other format is re-encoded as JPEG at quality 80.
+                ImageTool.WriteJpeg(converted, img, 80);
+                converted.Position = 0;
+                ms.Dispose();
+                return converted;
+            }
         }
         #endregion FetchArt
    }

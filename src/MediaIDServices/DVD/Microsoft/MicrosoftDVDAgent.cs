@@ -188,8 +188,8 @@ namespace Alvotor.Utilities.MediaIDServices.DVD.Microsoft
         {
             _worker.DoWork += new DoWorkEventHandler(_worker_DoWork);
             _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_worker_RunWorkerCompleted);
-            // Cancel only sets the pending flag; DoWork never checks it, so a running fetch still
-            // completes its network calls.
+            // Cancel only sets the pending flag; a running fetch still completes its network calls,
+            // then reports itself cancelled.
             _worker.WorkerSupportsCancellation = true;
         }
 
@@ -267,6 +267,7 @@ namespace Alvotor.Utilities.MediaIDServices.DVD.Microsoft
                                                   ReadTimeout);
             }
 
+            e.Cancel = _worker.CancellationPending;
             e.Result = new Result(disc, image);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Text.RegularExpressions;
@@ -296,9 +297,9 @@ namespace Alvotor.Utilities.MediaIDServices.DVD.Microsoft
                 _actors = new List<string>();
             }
 
-            // Empty split pieces, such as from a trailing ';', are dropped here; a whitespace-only
-            // name passes this check and is stored as an empty string.
-            if (string.IsNullOrEmpty(name))
+            // Empty or whitespace-only split pieces, such as from a trailing ';' or "; ", are
+            // dropped here.
+            if (string.IsNullOrWhiteSpace(name))
             {
                 return;
             }
@@ -428,9 +429,8 @@ namespace Alvotor.Utilities.MediaIDServices.DVD.Microsoft
             {
                 try
                 {
-                    // Parsing uses the current culture, so a service value such as "2.0" may fail
-                    // under a comma-decimal locale and leave Version at 0.
-                    disc.Version = float.Parse(node.InnerText);
+                    // The service writes a dot-decimal value such as "2.0", whatever the culture.
+                    disc.Version = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
                 }
                 catch { }
             }

@@ -134,9 +134,12 @@ namespace Alvotor.Utilities.MediaIDServices.DVD.Microsoft
             XmlDocument doc = new XmlDocument();
             // With no resolver, external DTDs and entities named in the response are not fetched.
             doc.XmlResolver = null;
-            doc.Load(response.GetResponseStream());
-            // Closing the response frees its connection for the next request.
-            response.Close();
+            // Closing the response, also when the reply is not valid XML, frees its connection
+            // for the next request.
+            using (response)
+            {
+                doc.Load(response.GetResponseStream());
+            }
 
             return doc;
         }
@@ -167,8 +170,10 @@ namespace Alvotor.Utilities.MediaIDServices.DVD.Microsoft
 
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             Stream stream = new MemoryStream();
-            response.GetResponseStream().CopyTo(stream);
-            response.Close();
+            using (response)
+            {
+                response.GetResponseStream().CopyTo(stream);
+            }
             stream.Position = 0;
 
             // GDI+ requires the stream to stay open for the image's lifetime, so the image reads
