@@ -103,7 +103,7 @@ namespace MediaServices
                 }
 
                 var head = Encoding.ASCII.GetBytes("HTTP/1.1 " + reply.Status + " " + (HttpStatusCode)reply.Status + "\r\n"
-                    + "Content-Type: " + reply.ContentType + "\r\nContent-Length: " + reply.Body.Length + "\r\nConnection: close\r\n\r\n");
+                    + "Content-Type: " + reply.ContentType + "\r\nContent-Length: " + reply.Body.Length + "\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                 stream.Write(head, 0, head.Length);
                 stream.Write(reply.Body, 0, reply.Body.Length);
             }
