@@ -490,6 +490,8 @@ namespace Alvotor.Utilities.MultiTimer
         private Thread StartThread(string name)
         {
             var thread = new Thread(this.PerformTasks) { Name = name, IsBackground = true };
+            // Set before the thread starts, so Add takes tasks as soon as Start or Resume returns.
+            this._running = true;
             thread.Start();
             Log("Started...", LogLevel.Info);
 
@@ -509,9 +511,12 @@ namespace Alvotor.Utilities.MultiTimer
             this._stopwatch.Reset();
             this._stopwatch.Start();
 
-            foreach (var t in this._tasks)
+            lock (_locker)
             {
-                ScheduleNew(t);
+                foreach (var t in this._tasks)
+                {
+                    ScheduleNew(t);
+                }
             }
 
             this._thread = StartThread(this.FullName);
@@ -527,16 +532,19 @@ namespace Alvotor.Utilities.MultiTimer
             this._stopwatch.Reset();
             this._stopwatch.Start();
 
-            foreach (var t in this._tasks)
+            lock (_locker)
             {
-                ScheduleExisting(t);
+                foreach (var t in this._tasks)
+                {
+                    ScheduleExisting(t);
+                }
             }
 
             this._thread = StartThread(this.FullName);
         }
 
         /// <summary>
-        /// _running is set by the scheduling thread once it begins, not by Start. Setting Active to
+        /// _running is set by Start and Resume before the scheduling thread begins. Setting Active to
         /// false calls Stop, which drops all tasks.
         /// </summary>
         public bool Active { get { return this._running; } set { if (value) { Start(); } else { Stop(); } } }
@@ -557,7 +565,7 @@ namespace Alvotor.Utilities.MultiTimer
 
             this._stopwatch.Stop();
 
-            lock (this._tbd) { this._tbd.Clear(); }
+            lock (_locker) { this._tbd.Clear(); }
         }
 
         /// <summary>
@@ -568,7 +576,7 @@ namespace Alvotor.Utilities.MultiTimer
         {
             Suspend();
 
-            lock (this._tbd)
+            lock (_locker)
             {
                 foreach (var t in this._tasks)
                 {
@@ -583,8 +591,6 @@ namespace Alvotor.Utilities.MultiTimer
 
         private void PerformTasks()
         {
-            this._running = true;
-
             try
             {
                 Log("Running...", LogLevel.Info);
@@ -602,7 +608,8 @@ namespace Alvotor.Utilities.MultiTimer
                     {
                         if (this._tbd.Keys.Count == 0)
                         {
-                            Thread.Sleep(this._resolutionInMSec);
+                            // Waiting releases the locker, so Add, Remove and Find go on meanwhile.
+                            Monitor.Wait(this._locker, this._resolutionInMSec);
                             continue;
                         }
 
@@ -715,8 +722,11 @@ namespace Alvotor.Utilities.MultiTimer
             catch (Exception) { Log("Stopped", LogLevel.Info); }
 
             // Reached after the interrupt from Suspend or any other exception. The thread then
-            // ends.
-            this._running = false;
+            // ends, and clears the flag only if no restart has replaced it with a new thread.
+            if (this._thread == Thread.CurrentThread)
+            {
+                this._running = false;
+            }
         }
 
         /// <summary>

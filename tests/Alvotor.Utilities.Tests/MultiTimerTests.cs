@@ -74,5 +74,20 @@ namespace Alvotor.Utilities.Tests
                 Trace.Listeners.Remove(listener);
             }
         }
+
+        [Fact]
+        public void AnIdleSchedulerDoesNotHoldUpAdd()
+        {
+            using (var timer = new MultiTimer.MultiTimer(3000, "idle"))
+            {
+                timer.Start();
+                // The scheduler has begun its first pass with an empty queue, and waits out its
+                // resolution.
+                Thread.Sleep(500);
+                var watch = Stopwatch.StartNew();
+                Assert.NotNull(timer.Add(new TimerTask(600000)));
+                Assert.InRange(watch.ElapsedMilliseconds, 0, 1500);
+            }
+        }
     }
 }
