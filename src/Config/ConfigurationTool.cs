@@ -40,7 +40,6 @@ namespace Alvotor.Utilities.Config
 					// The ".new" file is only copied over the target once serialization has
 					// finished, so a failed write leaves the target untouched.
 					fileNew.CopyTo (fileInfo.FullName, true);
-					fileNew.Delete();
 				} catch (Exception e) { 
 					if (fileOld.Exists) {
 						// On a failed swap the target is restored from the backup when one exists,
@@ -49,6 +48,9 @@ namespace Alvotor.Utilities.Config
 					}
 					throw e;
 				}
+				// Deleted only once the target holds the new settings, so a failed delete cannot
+				// bring the backup back over them.
+				fileNew.Delete();
 			}
 		}
 
@@ -70,7 +72,7 @@ namespace Alvotor.Utilities.Config
 				}
 			}
 
-			using (var stream = new FileStream (fileToRead.FullName, FileMode.Open)) {
+			using (var stream = new FileStream (fileToRead.FullName, FileMode.Open, FileAccess.Read)) {
 				var serializer = new DataContractSerializer (typeof(T));
 				return (T) serializer.ReadObject (stream);
 			}

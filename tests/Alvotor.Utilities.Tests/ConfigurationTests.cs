@@ -45,7 +45,12 @@ namespace Alvotor.Utilities.Tests
             var file = new FileInfo(Path.Combine(TestFolder.Create().FullName, "sub", "tmdb.xml"));
             ConfigurationTool<TmdbConnection>.SaveToFile(file, new TmdbConnection("first", "fr-FR", 1000, 2000));
 
-            var loaded = ConfigurationTool<TmdbConnection>.LoadFromFile(file);
+            TmdbConnection loaded;
+            using (File.OpenRead(file.FullName))
+            {
+                // Another reader holds the file open, sharing it for reading only.
+                loaded = ConfigurationTool<TmdbConnection>.LoadFromFile(file);
+            }
             Assert.Equal("first", loaded.ApiKey);
             Assert.Equal("fr-FR", loaded.Language);
             Assert.Equal(1000, loaded.ConnectTimeout);
