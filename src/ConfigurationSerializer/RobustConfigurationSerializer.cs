@@ -40,7 +40,7 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 		public string Format_DateTime {
 			get {
 				if (string.IsNullOrWhiteSpace(_format_DateTime)) {
-					_format_DateTime = "yyyy/MM/dd hh:mm:ss.fff";
+					_format_DateTime = "yyyy/MM/dd HH:mm:ss.fff";
 				}
 				return _format_DateTime;
 			}
@@ -182,6 +182,9 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 				// Leave empty (don't save--let default take place)
 				return;
 			}
+
+			// A nullable member that holds a value is boxed as its underlying type.
+			memberType = Nullable.GetUnderlyingType(memberType) ?? memberType;
 
 			if (memberType.FullName.Equals("System.Boolean")) {
 				bool value = (bool)memberValue;
@@ -413,6 +416,8 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 		{
 			if (memberType == null)
 				throw new ArgumentNullException("memberType");
+
+			memberType = Nullable.GetUnderlyingType(memberType) ?? memberType;
 
 			if (memberType.FullName.Equals("System.Boolean")) {
 				if (element != null) {
@@ -899,7 +904,9 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 							object key = ReadValue(keyElement, keyType, null);
 							XmlElement valueElement = childElement[ElementName_Dictionary_Value];
 							object value = ReadValue(valueElement, valueType, null);
-							if (!result.Contains(key))
+							// An entry whose key, or whose value of a non-nullable type, is missing or
+							// unreadable is skipped.
+							if (key != null && (value != null || !valueType.IsValueType || Nullable.GetUnderlyingType(valueType) != null) && !result.Contains(key))
 								result.Add (key, value);
 						}
 					}

@@ -40,7 +40,6 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 					// Swapping in only after serialization completes keeps a half-written file out
 					// of the target path.
 					fileNew.CopyTo (fileInfo.FullName, true);
-					fileNew.Delete();
 				} catch (Exception e) { 
 					if (fileOld.Exists) {
 						// Puts the last backup back before rethrowing, so the target holds either
@@ -49,6 +48,9 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 					}
 					throw e;
 				}
+				// Deleted only once the target holds the new settings, so a failed delete cannot
+				// bring the backup back over them.
+				fileNew.Delete();
 			}
 		}
 
@@ -70,7 +72,7 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 				}
 			}
 
-			using (var stream = new FileStream (fileToRead.FullName, FileMode.Open)) {
+			using (var stream = new FileStream (fileToRead.FullName, FileMode.Open, FileAccess.Read)) {
 				var serializer = new RobustConfigurationSerializer (typeof(T));
 				return (T) serializer.Deserialize (stream);
 			}

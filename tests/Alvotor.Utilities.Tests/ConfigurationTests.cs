@@ -15,6 +15,7 @@ namespace Alvotor.Utilities.Tests
     {
         [RobustConfigurationMember(HelpText = "Turns it on")] public bool Enabled;
         [RobustConfigurationMember] public int Count;
+        [RobustConfigurationMember] public int? Limit;
         [RobustConfigurationMember(DefaultValue = "none")] public string Name;
         [RobustConfigurationMember] public DayOfWeek Day;
         [RobustConfigurationMember] public DateTime When;
@@ -74,6 +75,7 @@ namespace Alvotor.Utilities.Tests
             {
                 Enabled = true,
                 Count = 42,
+                Limit = 5,
                 Name = "main",
                 Day = DayOfWeek.Friday,
                 When = new DateTime(2011, 5, 6, 7, 8, 9),
@@ -86,10 +88,16 @@ namespace Alvotor.Utilities.Tests
             };
 
             RobustConfigurationTool<RobustSettings>.SaveToFile(file, settings);
-            var loaded = RobustConfigurationTool<RobustSettings>.LoadFromFile(file);
+            RobustSettings loaded;
+            using (File.OpenRead(file.FullName))
+            {
+                // Another reader holds the file open, sharing it for reading only.
+                loaded = RobustConfigurationTool<RobustSettings>.LoadFromFile(file);
+            }
 
             Assert.True(loaded.Enabled);
             Assert.Equal(42, loaded.Count);
+            Assert.Equal(5, loaded.Limit);
             Assert.Equal("main", loaded.Name);
             Assert.Equal(DayOfWeek.Friday, loaded.Day);
             Assert.Equal(settings.When, loaded.When);
