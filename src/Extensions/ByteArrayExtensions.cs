@@ -110,7 +110,7 @@ namespace Alvotor.Utilities.Extensions
 
         public static byte[] SetBits(this byte[] self, int startIndex, int stopIndex, int value)
         {
-            int remainingBits = value;
+            int remainingBits = value % (1 << (stopIndex - startIndex + 1));
 
             // clear the old value
             for (int i = stopIndex; i >= startIndex; i--) self.SetBit(i, false);

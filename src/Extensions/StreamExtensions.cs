@@ -25,7 +25,7 @@ namespace Alvotor.Utilities.Extensions
                 dest.Write(src.GetBuffer(), (int) src.Position, len);
             }
 
-            catch
+            catch (UnauthorizedAccessException)
             {
                 // The cast to Stream is needed to call the general overload instead of this one
                 // again.
