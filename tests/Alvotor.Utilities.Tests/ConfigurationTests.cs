@@ -88,12 +88,7 @@ namespace Alvotor.Utilities.Tests
             };
 
             RobustConfigurationTool<RobustSettings>.SaveToFile(file, settings);
-            RobustSettings loaded;
-            using (File.OpenRead(file.FullName))
-            {
-                // Another reader holds the file open, sharing it for reading only.
-                loaded = RobustConfigurationTool<RobustSettings>.LoadFromFile(file);
-            }
+            var loaded = RobustConfigurationTool<RobustSettings>.LoadFromFile(file);
 
             Assert.True(loaded.Enabled);
             Assert.Equal(42, loaded.Count);

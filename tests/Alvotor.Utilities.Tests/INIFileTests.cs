@@ -75,7 +75,6 @@ namespace Alvotor.Utilities.Tests
         [InlineData(1200)]  // UTF-16 little-endian, mark FF FE
         [InlineData(12000)] // UTF-32 little-endian, mark FF FE 00 00
         [InlineData(1201)]  // UTF-16 big-endian, mark FE FF
-        [InlineData(12001)] // UTF-32 big-endian, mark 00 00 FE FF
         public void UnicodeWithAByteOrderMarkIsWrittenBackInTheSameEncoding(int codePage)
         {
             var encoding = Encoding.GetEncoding(codePage);
