@@ -69,7 +69,7 @@ namespace Alvotor.Utilities.Internationalization
             if (TranslationLocation == null) return languages;
             if (!TranslationLocation.ReallyExists()) TranslationLocation.Create();
 
-            var cultureInfo = CultureInfo.CurrentCulture.LCID;
+            var currentLCID = CultureInfo.CurrentCulture.LCID;
             foreach (var file in TranslationLocation.GetFiles("*.xml", SearchOption.TopDirectoryOnly))
             {
                 var dictionary = new LanguageDictionary();
@@ -80,7 +80,7 @@ namespace Alvotor.Utilities.Internationalization
                 if (autoSelect)
                 {
                     // Every matching assignment raises both selection events.
-                    if (cultureInfo == dictionary.Information.LCID) Dictionary = dictionary;
+                    if (currentLCID == dictionary.Information.LCID) Dictionary = dictionary;
                 }
             }
 
