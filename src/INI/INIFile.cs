@@ -354,14 +354,14 @@ namespace Alvotor.Utilities.INI
 
             lock (_locker)
             {
-                foreach (var sectionPair in _data.Keys)
+                foreach (var sectionName in _data.Keys)
                 {
-                    var section = _data[sectionPair];
-                    writer.WriteLine("[" + sectionPair + "]");
+                    var section = _data[sectionName];
+                    writer.WriteLine("[" + sectionName + "]");
 
-                    foreach (var keyPair in section.Keys)
+                    foreach (var key in section.Keys)
                     {
-                        writer.WriteLine(keyPair + "=" + section[keyPair]);
+                        writer.WriteLine(key + "=" + section[key]);
                     }
                 }
             }
@@ -388,7 +388,7 @@ namespace Alvotor.Utilities.INI
 
             using (var file = new FileStream(srcFile, FileMode.Open, FileAccess.Read))
             {
-                file.Read(buffer, 0, 5);
+                file.Read(buffer, 0, buffer.Length);
             }
 
             if (buffer[0] == 0xef && buffer[1] == 0xbb && buffer[2] == 0xbf)
