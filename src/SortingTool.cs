@@ -26,9 +26,9 @@ namespace Alvotor.Utilities
 
             try
             {
-                var fileName1 = int.Parse(file1.NameWithoutExtension());
-                var fileName2 = int.Parse(file2.NameWithoutExtension());
-                return fileName1.CompareTo(fileName2);
+                var number1 = int.Parse(file1.NameWithoutExtension());
+                var number2 = int.Parse(file2.NameWithoutExtension());
+                return number1.CompareTo(number2);
             }
             catch
             {
