@@ -257,10 +257,10 @@ namespace Alvotor.Utilities.ConfigurationSerializer
 				element.InnerText = ((FileInfo)memberValue).FullName;
 			}
 			else if (memberType.FullName.Equals("System.Net.IPAddress")) {
-				element.InnerText = ((IPAddress)memberValue).ToString();
+				element.InnerText = memberValue.ToString();
 			}
 			else if (memberType.FullName.Equals("System.Net.NetworkInformation.PhysicalAddress")) {
-				element.InnerText = ((PhysicalAddress)memberValue).ToString();
+				element.InnerText = memberValue.ToString();
 			}
 			else if (memberType.IsEnum) {
 				element.InnerText = memberValue.ToString();
